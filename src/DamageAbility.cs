@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DamageAbility : Ability
+{
+    [SerializeField] protected float _damage;
+}
