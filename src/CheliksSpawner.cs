@@ -109,7 +109,7 @@ public class CheliksSpawner : MonoBehaviour
         {
             // --- ПЕРЕХВАТ ОСТАНОВКИ ---
             if (GameSceneManager.Instance != null &&
-            GameSceneManager.Instance.CurrentState >= GameState.Pause)
+            GameSceneManager.Instance.CurrentState >= GameSceneManager.GameState.PlayerVictory)
             {
                 yield break;
             }

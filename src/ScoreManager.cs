@@ -1,7 +1,6 @@
 using UnityEngine;
 using TMPro;
 using System.Collections;
-using _Drarivik.Scripts.Scenes;
 
 public class ScoreManager : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using _Drarivik.Scripts.Scenes;
 
 public class Storm : MonoBehaviour
 {
