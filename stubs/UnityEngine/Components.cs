@@ -47,6 +47,7 @@ namespace UnityEngine.Events
         }
     }
 
+    [Serializable]
     public class UnityEvent : UnityEventBase
     {
         private readonly List<UnityAction> _listeners = new List<UnityAction>();
@@ -62,6 +63,7 @@ namespace UnityEngine.Events
         }
     }
 
+    [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
         private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
@@ -290,6 +292,7 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
+    public class TextMeshPro : TMP_Text { }
 }
 
 namespace UnityEngine.Tilemaps

@@ -125,7 +125,7 @@ namespace UnityEngine
         {
             component._gameObject = this;
             _components.Add(component);
-            if (inScene) Engine._components.Add(component);
+            if (inScene) Engine.Register(component);
         }
 
         public T GetComponent<T>()
@@ -442,6 +442,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> _objects = new List<GameObject>();
         internal static readonly List<Component> _components = new List<Component>();
         internal static readonly List<Coroutine> _coroutines = new List<Coroutine>();
+        internal static int _version;
         private static readonly List<(Object target, double time)> _toDestroy = new List<(Object, double)>();
         private static readonly Dictionary<string, Action> _scenes = new Dictionary<string, Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
@@ -461,12 +462,19 @@ namespace UnityEngine
 
         internal static void RequestScene(string name) => _sceneToLoad = name;
 
+        internal static void Register(Component component)
+        {
+            _components.Add(component);
+            _version++;
+        }
+
         // A prefab: kept out of the scene, it gets no messages and no physics; Instantiate makes scene copies of it.
         public static void MakePrefab(GameObject prefab)
         {
             prefab._prefab = true;
             _objects.RemoveAll(go => !go.inScene);
             _components.RemoveAll(c => !c._gameObject.inScene);
+            _version++;
         }
 
         public static void MoveMouse(float x, float y) => Input.mousePosition = new Vector3(x, y, 0f);
@@ -484,6 +492,7 @@ namespace UnityEngine
             foreach (Component c in _components) c._destroyed = true;
             _objects.Clear();
             _components.Clear();
+            _version++;
             _coroutines.Clear();
             _toDestroy.Clear();
             _sceneToLoad = null;
@@ -597,6 +606,7 @@ namespace UnityEngine
             _objects.RemoveAll(go => go._destroyed);
             _components.RemoveAll(c => c._destroyed);
             _coroutines.RemoveAll(co => co._done);
+            _version++;
         }
 
         internal static void StopCoroutines(MonoBehaviour owner)

@@ -174,8 +174,20 @@ namespace UnityEngine
 
         public static void SyncTransforms() { }
 
-        private static IEnumerable<Collider2D> Live(int layerMask) =>
-            Engine._components.OfType<Collider2D>().Where(c => c.IsLive && (layerMask & (1 << c.gameObject.layer)) != 0);
+        private static List<Collider2D> _colliders = new List<Collider2D>();
+        private static List<Rigidbody2D> _bodies = new List<Rigidbody2D>();
+        private static int _version = -1;
+
+        private static IEnumerable<Collider2D> Live(int layerMask)
+        {
+            if (_version != Engine._version)
+            {
+                _colliders = Engine._components.OfType<Collider2D>().ToList();
+                _bodies = Engine._components.OfType<Rigidbody2D>().ToList();
+                _version = Engine._version;
+            }
+            return _colliders.Where(c => (layerMask & (1 << c.gameObject.layer)) != 0 && c.IsLive);
+        }
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -216,8 +228,9 @@ namespace UnityEngine
             var bodyOf = colliders.ToDictionary(c => c, c => c.attachedRigidbody);
             List<Collider2D> solids = colliders.Where(c => !c.isTrigger && (bodyOf[c] == null || bodyOf[c].bodyType != RigidbodyType2D.Dynamic)).ToList();
             var touches = new List<(Collider2D own, Collider2D other, object key, Vector2 normal)>();
+            ILookup<Rigidbody2D, Collider2D> ownBy = colliders.Where(c => !c.isTrigger && bodyOf[c] != null).ToLookup(c => bodyOf[c]);
 
-            foreach (Rigidbody2D body in Engine._components.OfType<Rigidbody2D>().ToList())
+            foreach (Rigidbody2D body in _bodies)
             {
                 if (body._destroyed || !body.simulated || !body.gameObject.activeInHierarchy || body.bodyType == RigidbodyType2D.Static) continue;
                 float dt = Time.fixedDeltaTime;
@@ -228,7 +241,7 @@ namespace UnityEngine
                     body.position += move;
                     continue;
                 }
-                List<Collider2D> own = colliders.Where(c => !c.isTrigger && bodyOf[c] == body).ToList();
+                List<Collider2D> own = ownBy[body].ToList();
                 for (int axis = 0; axis < 2; axis++)
                 {
                     float delta = axis == 0 ? move.x : move.y;
