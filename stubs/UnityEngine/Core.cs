@@ -171,6 +171,8 @@ namespace UnityEngine
 
     public class Component : Object
     {
+        private static int _nextId;
+        internal readonly int _id = ++_nextId;
         internal GameObject _gameObject;
         internal bool _awoken;
 

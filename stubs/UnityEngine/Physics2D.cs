@@ -62,8 +62,6 @@ namespace UnityEngine
 
     public abstract class Collider2D : Behaviour
     {
-        private static int _nextId;
-        internal readonly int _id = ++_nextId;
         [SerializeField] private bool _isTrigger;
         [SerializeField] private Vector2 _offset;
 
@@ -168,8 +166,7 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 
-        private static HashSet<(int, int)> _triggerPairs = new HashSet<(int, int)>();
-        private static Dictionary<(int, int), (Collider2D, Collider2D)> _triggerColliders = new Dictionary<(int, int), (Collider2D, Collider2D)>();
+        private static Dictionary<(int, int, int, int, bool, bool), (Collider2D, Collider2D)> _triggerPairs = new Dictionary<(int, int, int, int, bool, bool), (Collider2D, Collider2D)>();
         private static HashSet<(int, int, object)> _contacts = new HashSet<(int, int, object)>();
 
         public static void SyncTransforms() { }
@@ -311,16 +308,17 @@ namespace UnityEngine
             }
         }
 
+        // A pair is keyed by both colliders, their bodies and trigger flags: a collider that changes body or
+        // trigger flag leaves its pairs and enters them anew, as Unity re-creates its shape.
         private static void Triggers(List<Collider2D> colliders, Dictionary<Collider2D, Rigidbody2D> bodyOf)
         {
-            var pairs = new HashSet<(int, int)>();
-            var pairColliders = new Dictionary<(int, int), (Collider2D, Collider2D)>();
+            var pairs = new Dictionary<(int, int, int, int, bool, bool), (Collider2D, Collider2D)>();
             void Pair(Collider2D a, Collider2D b)
             {
                 if (!a.isTrigger && !b.isTrigger) return;
                 if (bodyOf[a] != null && bodyOf[a] == bodyOf[b]) return;
-                var key = a._id < b._id ? (a._id, b._id) : (b._id, a._id);
-                if (pairs.Add(key)) pairColliders[key] = a._id < b._id ? (a, b) : (b, a);
+                if (a._id > b._id) (a, b) = (b, a);
+                pairs[(a._id, b._id, bodyOf[a]?._id ?? 0, bodyOf[b]?._id ?? 0, a.isTrigger, b.isTrigger)] = (a, b);
             }
 
             var boxes = colliders.Where(c => !(c is TilemapCollider2D)).Select(c => (c, box: c.Bounds)).OrderBy(p => p.box.minX).ToList();
@@ -339,27 +337,23 @@ namespace UnityEngine
                 }
             }
 
-            foreach (var key in _triggerPairs.Where(k => !pairs.Contains(k)).ToList())
+            foreach (var pair in _triggerPairs.Where(p => !pairs.ContainsKey(p.Key)))
             {
-                var (a, b) = _triggerColliders[key];
-                Send(a, "OnTriggerExit2D", b);
-                Send(b, "OnTriggerExit2D", a);
+                Send(pair.Value.Item1, "OnTriggerExit2D", pair.Value.Item2);
+                Send(pair.Value.Item2, "OnTriggerExit2D", pair.Value.Item1);
             }
-            foreach (var key in pairs)
+            foreach (var pair in pairs)
             {
-                var (a, b) = pairColliders[key];
-                string message = _triggerPairs.Contains(key) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
-                Send(a, message, b);
-                Send(b, message, a);
+                string message = _triggerPairs.ContainsKey(pair.Key) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
+                Send(pair.Value.Item1, message, pair.Value.Item2);
+                Send(pair.Value.Item2, message, pair.Value.Item1);
             }
             _triggerPairs = pairs;
-            _triggerColliders = pairColliders;
         }
 
         internal static void Reset()
         {
             _triggerPairs.Clear();
-            _triggerColliders.Clear();
             _contacts.Clear();
         }
     }

@@ -1,0 +1,107 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ChelikTests
+{
+    // A running chelik with flat ground (surface y = -3) for 14 columns ahead of it; the others are killed.
+    private static CheliksAI Runner(out int x0)
+    {
+        Play.StartGameplay();
+        Play.Seconds(1f);
+        var cheliks = Play.Cheliks().OrderBy(ai => ai.transform.position.x).ToList();
+        CheliksAI runner = cheliks.Last();
+        foreach (CheliksAI other in cheliks.Take(4)) other.InjuryCritical(false);
+        x0 = Mathf.FloorToInt(runner.transform.position.x);
+        for (int x = x0 - 1; x < x0 + 14; x++) Column(x, -4);
+        runner.transform.position = new Vector3(x0 + 0.5f, -2.5f, 0f);
+        return runner;
+    }
+
+    private static void Column(int x, int top)
+    {
+        var tile = Play.Get<UnityEngine.Tilemaps.TileBase>(Links.LevelMap.GetComponent<LevelGenerator>(), "_levelTile");
+        for (int y = -12; y <= 12; y++) Links.LevelMap.SetTile(new Vector3Int(x, y, 0), y <= top ? tile : null);
+    }
+
+    private static BodyPart Part(CheliksAI ai, string name) => ai.transform.Cast<Transform>().Single(t => t.name == name).GetComponent<BodyPart>();
+
+    [Fact]
+    public void Chelik_RunsRight_JumpsALowWall_ClimbsAHighOne_JumpsAHole()
+    {
+        CheliksAI ai = Runner(out int x0);
+        Column(x0 + 3, -13);
+        Column(x0 + 4, -13);
+        Column(x0 + 7, -3);
+        Column(x0 + 10, -1);
+        bool climbed = false, fell = false;
+        Play.Until(() =>
+        {
+            climbed |= Play.Get<bool>(ai, "_isClimbing");
+            fell |= ai.transform.position.y < -3f;
+            return ai.transform.position.x > x0 + 13f;
+        }, 12f);
+        Assert.True(climbed);
+        Assert.False(fell);
+    }
+
+    [Fact]
+    public void Chelik_TwoLegInjuriesSlowItAfterAStopAndMakeJumpsFailAtTheSetChance()
+    {
+        CheliksAI ai = Runner(out int x0);
+        Part(ai, "LegLowerL").GetDamage(1000f);
+        Part(ai, "LegLowerR").GetDamage(1000f);
+        Assert.Equal(2, Play.Get<int>(ai, "_injuredLegSegments"));
+        ai.Set("_jumpFailChanceTwoInjuries", 100f);
+        Column(x0 + 3, -3);
+        bool jumped = false, climbed = false;
+        float fastest = 0f;
+        Play.Until(() =>
+        {
+            var rb = ai.GetComponent<Rigidbody2D>();
+            jumped |= !climbed && rb.linearVelocity.y > 5f;
+            climbed |= Play.Get<bool>(ai, "_isClimbing");
+            if (ai.transform.position.x > x0 + 4.5f) fastest = Mathf.Max(fastest, rb.linearVelocity.x);
+            return ai.transform.position.x > x0 + 10f;
+        }, 15f);
+        Assert.False(jumped);
+        Assert.True(climbed);
+        Assert.InRange(fastest, 1.1f, 1.45f);
+    }
+
+    [Fact]
+    public void Chelik_GetsUnstuckFromALowObstacle()
+    {
+        CheliksAI ai = Runner(out int x0);
+        var block = new GameObject("Block");
+        block.AddComponent<BoxCollider2D>().size = new Vector2(1f, 0.5f);
+        block.transform.position = new Vector3(x0 + 3.5f, -2.75f, 0f);
+        Play.Until(() => ai.GetComponent<Rigidbody2D>().linearVelocity.x == 0f, 3f);
+        float stopped = Time.time;
+        Play.Until(() => ai.transform.position.x > x0 + 5f, 5f);
+        Assert.True(Time.time - stopped > 1f);
+    }
+
+    [Fact]
+    public void Chelik_DiesWhenTheHeadBreaks_PartsGoToTheGarbageAndFlyApart()
+    {
+        CheliksAI ai = Runner(out _);
+        var parts = ai.transform.Cast<Transform>().Where(t => t.GetComponent<BodyPart>() != null).ToList();
+        Part(ai, "Head").GetDamage(1000f);
+        Assert.False(ai.enabled);
+        Play.Seconds(0.1f);
+        Assert.True(ai == null);
+        Assert.Contains("[Audio] SFX_Death: play Death", Play.Output);
+        Assert.All(parts, part =>
+        {
+            Assert.Equal(LayerMask.NameToLayer("Garbage"), part.gameObject.layer);
+            Assert.Same(Links.GarbageContainer, part.parent);
+            Assert.Null(part.GetComponent<BodyPart>());
+            Assert.False(part.GetComponent<Collider2D>().isTrigger);
+            Assert.Equal(RigidbodyType2D.Dynamic, part.GetComponent<Rigidbody2D>().bodyType);
+        });
+        Assert.True(parts.Select(p => p.GetComponent<Rigidbody2D>().linearVelocity.x).Distinct().Count() > 5);
+        Play.Seconds(1f);
+        Assert.Null(GameObject.Find("SFX_Death"));
+    }
+}
