@@ -12,7 +12,9 @@ public static partial class Scenes
         int ground = LayerMask.GetMask("Ground");
         var camera = MainCamera(6f);
         camera.AddComponent<CameraController>();
+        int ignoreRaycast = LayerMask.NameToLayer("Ignore Raycast");
         var playArea = Child("PlayArea", camera.transform, 0f, 0f);
+        playArea.layer = ignoreRaycast;
         Box(playArea, 21.4f, 12f, 0f, 0f, true);
         playArea.AddComponent<CheliksInvoker>();
         var fadeFilter = Sprite("FadeFilter", camera.transform, Color.black);
@@ -50,11 +52,13 @@ public static partial class Scenes
         var storm = new GameObject("Storm");
         storm.transform.position = new Vector3(-16f, -2f, 0f);
         var attractor = Child("Attractor", storm.transform, 0f, 0f);
+        attractor.layer = ignoreRaycast;
         var pull = attractor.AddComponent<CircleCollider2D>();
         pull.isTrigger = true;
         pull.radius = 5f;
         attractor.AddComponent<StormAttractor>();
         var collector = Child("GarbageCollector", storm.transform, 0f, 0f);
+        collector.layer = ignoreRaycast;
         Box(collector, 3f, 40f, 0f, 0f, true);
         collector.AddComponent<GarbageCollector>();
         var stormScript = storm.AddComponent<Storm>()

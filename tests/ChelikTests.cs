@@ -4,36 +4,14 @@ using Xunit;
 
 public class ChelikTests
 {
-    // A running chelik with flat ground (surface y = -3) for 14 columns ahead of it; the others are killed.
-    private static CheliksAI Runner(out int x0)
-    {
-        Play.StartGameplay();
-        Play.Seconds(1f);
-        var cheliks = Play.Cheliks().OrderBy(ai => ai.transform.position.x).ToList();
-        CheliksAI runner = cheliks.Last();
-        foreach (CheliksAI other in cheliks.Take(4)) other.InjuryCritical(false);
-        x0 = Mathf.FloorToInt(runner.transform.position.x);
-        for (int x = x0 - 1; x < x0 + 14; x++) Column(x, -4);
-        runner.transform.position = new Vector3(x0 + 0.5f, -2.5f, 0f);
-        return runner;
-    }
-
-    private static void Column(int x, int top)
-    {
-        var tile = Play.Get<UnityEngine.Tilemaps.TileBase>(Links.LevelMap.GetComponent<LevelGenerator>(), "_levelTile");
-        for (int y = -12; y <= 12; y++) Links.LevelMap.SetTile(new Vector3Int(x, y, 0), y <= top ? tile : null);
-    }
-
-    private static BodyPart Part(CheliksAI ai, string name) => ai.transform.Cast<Transform>().Single(t => t.name == name).GetComponent<BodyPart>();
-
     [Fact]
     public void Chelik_RunsRight_JumpsALowWall_ClimbsAHighOne_JumpsAHole()
     {
-        CheliksAI ai = Runner(out int x0);
-        Column(x0 + 3, -13);
-        Column(x0 + 4, -13);
-        Column(x0 + 7, -3);
-        Column(x0 + 10, -1);
+        CheliksAI ai = Play.Runner(out int x0);
+        Play.Column(x0 + 3, -13);
+        Play.Column(x0 + 4, -13);
+        Play.Column(x0 + 7, -3);
+        Play.Column(x0 + 10, -1);
         bool climbed = false, fell = false;
         Play.Until(() =>
         {
@@ -48,12 +26,12 @@ public class ChelikTests
     [Fact]
     public void Chelik_TwoLegInjuriesSlowItAfterAStopAndMakeJumpsFailAtTheSetChance()
     {
-        CheliksAI ai = Runner(out int x0);
-        Part(ai, "LegLowerL").GetDamage(1000f);
-        Part(ai, "LegLowerR").GetDamage(1000f);
+        CheliksAI ai = Play.Runner(out int x0);
+        Play.Part(ai, "LegLowerL").GetDamage(1000f);
+        Play.Part(ai, "LegLowerR").GetDamage(1000f);
         Assert.Equal(2, Play.Get<int>(ai, "_injuredLegSegments"));
         ai.Set("_jumpFailChanceTwoInjuries", 100f);
-        Column(x0 + 3, -3);
+        Play.Column(x0 + 3, -3);
         bool jumped = false, climbed = false;
         float fastest = 0f;
         Play.Until(() =>
@@ -72,7 +50,7 @@ public class ChelikTests
     [Fact]
     public void Chelik_GetsUnstuckFromALowObstacle()
     {
-        CheliksAI ai = Runner(out int x0);
+        CheliksAI ai = Play.Runner(out int x0);
         var block = new GameObject("Block");
         block.AddComponent<BoxCollider2D>().size = new Vector2(1f, 0.5f);
         block.transform.position = new Vector3(x0 + 3.5f, -2.75f, 0f);
@@ -85,9 +63,9 @@ public class ChelikTests
     [Fact]
     public void Chelik_DiesWhenTheHeadBreaks_PartsGoToTheGarbageAndFlyApart()
     {
-        CheliksAI ai = Runner(out _);
+        CheliksAI ai = Play.Runner(out _);
         var parts = ai.transform.Cast<Transform>().Where(t => t.GetComponent<BodyPart>() != null).ToList();
-        Part(ai, "Head").GetDamage(1000f);
+        Play.Part(ai, "Head").GetDamage(1000f);
         Assert.False(ai.enabled);
         Play.Seconds(0.1f);
         Assert.True(ai == null);

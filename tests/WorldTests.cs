@@ -185,4 +185,27 @@ public class WorldTests
         Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal("Лучший забег: 1234", Play.Find<TMPro.TMP_Text>("BestScore").text);
     }
+
+    [Fact]
+    public void Run_AbilitiesKillEveryChelikBeforeTheRocket_EndsInTheResultsOfAVictory()
+    {
+        Play.Start("Menu");
+        Play.Seconds(0.5f);
+        Program.Perform("press Play");
+        Play.Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Game" && Play.State == State.Gameplay, 5f);
+        Program.Perform("press LaserButton");
+        Play.Until(() =>
+        {
+            var leader = Play.Cheliks().Where(ai => ai.enabled).OrderBy(ai => ai.transform.position.x).LastOrDefault();
+            if (leader != null && AbilitiesManager.Instance.abilityPoints >= 3)
+            {
+                Program.Perform("click " + Play.At(leader.transform.position.x + 0.3f, leader.transform.position.y));
+            }
+            return Play.State == State.PlayerVictory;
+        }, 150f);
+        Assert.Equal(0, Rocket.cheliksInside);
+        Play.Until(() => GameObject.Find("MenuButton") != null, 30f);
+        Assert.Contains("[Text] Title: ТОТАЛЬНАЯ АННИГИЛЯЦИЯ", Play.Output);
+        Assert.Contains("[Text] Description: Вы успешно зачистили планету от паразитов. Ракета уничтожена.", Play.Output);
+    }
 }
