@@ -53,7 +53,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> _listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
         public void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke()
@@ -109,7 +108,6 @@ namespace UnityEngine
         public float speed { get => _speed; set => _speed = value; }
         public static int StringToHash(string name) => name.GetHashCode();
         public void SetInteger(int id, int value) => _integers[id] = value;
-        public int GetInteger(int id) => _integers.TryGetValue(id, out int value) ? value : 0;
     }
 
     public class ParticleSystem : Component
@@ -144,10 +142,8 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        [SerializeField] private bool _orthographic = true;
         [SerializeField] private float _orthographicSize = 5f;
 
-        public bool orthographic { get => _orthographic; set => _orthographic = value; }
         public float orthographicSize { get => _orthographicSize; set => _orthographicSize = value; }
         public float aspect => Screen.width / (float)Screen.height;
 

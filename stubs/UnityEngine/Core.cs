@@ -229,8 +229,6 @@ namespace UnityEngine
         {
             if (routine != null) routine._done = true;
         }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object
@@ -369,7 +367,6 @@ namespace UnityEngine
         public static float deltaTime => _inFixedStep ? fixedDeltaTime : _deltaTime;
         public static float unscaledTime => (float)_unscaledTime;
         public static float unscaledDeltaTime => _unscaledDeltaTime;
-        public static float fixedTime => (float)_fixedTime;
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }

@@ -140,14 +140,12 @@ namespace UnityEngine
 
     public struct ContactPoint2D
     {
-        public Vector2 point { get; internal set; }
         public Vector2 normal { get; internal set; }
     }
 
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
         public ContactPoint2D[] contacts { get; internal set; }
     }
@@ -295,7 +293,7 @@ namespace UnityEngine
 
         private static void SendCollision(Collider2D receiver, Collider2D other, Vector2 normal)
         {
-            var collision = new Collision2D { collider = other, otherCollider = receiver, contacts = new[] { new ContactPoint2D { normal = normal, point = receiver.transform.position } } };
+            var collision = new Collision2D { collider = other, contacts = new[] { new ContactPoint2D { normal = normal } } };
             Send(receiver, "OnCollisionEnter2D", collision);
         }
 
