@@ -519,8 +519,8 @@ namespace UnityEngine
             while (Time._fixedTime + Time.fixedDeltaTime <= Time._time + 1e-6)
             {
                 Time._fixedTime += Time.fixedDeltaTime;
-                Time._inFixedStep = true;
                 RunStarts();
+                Time._inFixedStep = true;
                 Broadcast("FixedUpdate");
                 Physics2D.Step();
                 Time._inFixedStep = false;
@@ -603,9 +603,8 @@ namespace UnityEngine
         private static void Compact()
         {
             _objects.RemoveAll(go => go._destroyed);
-            _components.RemoveAll(c => c._destroyed);
+            if (_components.RemoveAll(c => c._destroyed) > 0) _version++;
             _coroutines.RemoveAll(co => co._done);
-            _version++;
         }
 
         internal static void StopCoroutines(MonoBehaviour owner)
