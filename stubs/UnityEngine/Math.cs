@@ -436,35 +436,22 @@ namespace UnityEngine
 
         public Color Evaluate(float time)
         {
-            Color rgb = Color.white;
-            float alpha = 1f;
-            GradientColorKey[] ck = m_ColorKeys;
-            if (ck != null && ck.Length > 0)
-            {
-                rgb = time >= ck[ck.Length - 1].time ? ck[ck.Length - 1].color : ck[0].color;
-                for (int i = 1; i < ck.Length && time < ck[ck.Length - 1].time; i++)
-                {
-                    if (time <= ck[i].time)
-                    {
-                        rgb = Color.Lerp(ck[i - 1].color, ck[i].color, Mathf.InverseLerp(ck[i - 1].time, ck[i].time, time));
-                        break;
-                    }
-                }
-            }
-            GradientAlphaKey[] ak = m_AlphaKeys;
-            if (ak != null && ak.Length > 0)
-            {
-                alpha = time >= ak[ak.Length - 1].time ? ak[ak.Length - 1].alpha : ak[0].alpha;
-                for (int i = 1; i < ak.Length && time < ak[ak.Length - 1].time; i++)
-                {
-                    if (time <= ak[i].time)
-                    {
-                        alpha = Mathf.Lerp(ak[i - 1].alpha, ak[i].alpha, Mathf.InverseLerp(ak[i - 1].time, ak[i].time, time));
-                        break;
-                    }
-                }
-            }
+            Color rgb = Sample(m_ColorKeys, k => k.time, k => k.color, time, Color.Lerp);
+            float alpha = Sample(m_AlphaKeys, k => k.time, k => k.alpha, time, Mathf.Lerp);
             return new Color(rgb.r, rgb.g, rgb.b, alpha);
+        }
+
+        // Linear between the keys around the time (sorted by time), the first or last key's value outside them.
+        private static T Sample<TKey, T>(TKey[] keys, Func<TKey, float> timeOf, Func<TKey, T> valueOf, float time, Func<T, T, float, T> lerp)
+        {
+            for (int i = 1; i < keys.Length; i++)
+            {
+                if (time <= timeOf(keys[i]))
+                {
+                    return lerp(valueOf(keys[i - 1]), valueOf(keys[i]), Mathf.InverseLerp(timeOf(keys[i - 1]), timeOf(keys[i]), time));
+                }
+            }
+            return valueOf(keys[keys.Length - 1]);
         }
     }
 
