@@ -446,6 +446,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, Action> _scenes = new Dictionary<string, Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         private static int _deferAwake;
+        private static bool _inEndOfFrame;
         private static string _sceneToLoad;
 
         public const float FrameTime = 1f / 60f;
@@ -740,7 +741,7 @@ namespace UnityEngine
                     continue;
                 }
                 co._wait = current;
-                co._readyFrame = Time.frameCount + 1;
+                co._readyFrame = current is WaitForEndOfFrame && !_inEndOfFrame ? Time.frameCount : Time.frameCount + 1;
                 if (current is WaitForSeconds wait) co._resumeTime = Time._time + wait._seconds;
                 return;
             }
@@ -749,6 +750,7 @@ namespace UnityEngine
 
         private static void RunCoroutines(bool endOfFrame)
         {
+            _inEndOfFrame = endOfFrame;
             foreach (Coroutine co in _coroutines.ToList())
             {
                 if (co._done) continue;
@@ -757,14 +759,12 @@ namespace UnityEngine
                     co._done = true;
                     continue;
                 }
-                bool ready = endOfFrame
-                    ? co._wait is WaitForEndOfFrame && co._readyFrame <= Time.frameCount + 1
-                    : !(co._wait is WaitForEndOfFrame) && co._readyFrame <= Time.frameCount
-                      && (!(co._wait is WaitForSeconds) || co._resumeTime <= Time._time + 1e-6)
-                      && (!(co._wait is Coroutine other) || other._done);
+                bool ready = co._readyFrame <= Time.frameCount && endOfFrame == (co._wait is WaitForEndOfFrame)
+                    && (!(co._wait is WaitForSeconds) || co._resumeTime <= Time._time + 1e-6)
+                    && (!(co._wait is Coroutine other) || other._done);
                 if (ready) Advance(co);
-                if (endOfFrame && ready && co._wait is WaitForEndOfFrame) co._readyFrame = Time.frameCount + 2;
             }
+            _inEndOfFrame = false;
             _coroutines.RemoveAll(co => co._done);
         }
 
