@@ -285,6 +285,6 @@ public class AudioManager : MonoBehaviour
         sfxSource.spatialBlend = 0f;
 
         sfxSource.Play();
-        Destroy(sfxObj, clip.length);
+        Destroy(sfxObj, clip.length / sfxSource.pitch);
     }
 }

@@ -59,7 +59,7 @@ public class CreditsControls : MonoBehaviour
         float canvasHeightHalf = canvasRect != null ? canvasRect.rect.height * 0.5f : (Screen.height * 0.5f);
         
         float textHeight = _creditsTextRect.rect.height;
-        float topSpacing = (1f - _creditsTextRect.pivot.y) * textHeight; // Сохраняет настроенный отступ сверху
+        float topSpacing = _creditsTextRect.pivot.y * textHeight; // От опорной точки до нижнего края текста
 
         float finalEndY = canvasHeightHalf + topSpacing;
 

@@ -132,6 +132,20 @@ public class WorldTests
     }
 
     [Fact]
+    public void Credits_WithATopPivotedText_EndOnlyOnceTheWholeTextIsPastTheTop()
+    {
+        Play.StartGameplay();
+        RectTransform text = Play.Get<RectTransform>(Play.Get<CreditsControls>(GameSceneManager.Instance, "_creditsControls"), "_creditsTextRect");
+        text.pivot = new Vector2(0.5f, 1f);
+        GameSceneManager.Instance.ChangeState(State.PlayerDefeat);
+        Program.Perform("press Credits");
+        float highest = float.MinValue;
+        Play.Until(() => { highest = Mathf.Max(highest, text.anchoredPosition.y); return GameObject.Find("Credits") == null; }, 10f);
+        // The text's bottom has reached the top edge, 540 above the centre, within a frame of the sped-up scroll.
+        Assert.InRange(highest - text.rect.height, 540f - 2000f / 60f, 540f);
+    }
+
+    [Fact]
     public void GameAudio_WindAtTheStart_RunTrackAtGameplay_CrossfadeToTheEndTrack()
     {
         Play.Start("Game");
