@@ -66,7 +66,7 @@ public class BonfireController : MonoBehaviour
     }
 
     /// <summary>
-    /// Проигрывает сложную физдуру пламени:
+    /// Проигрывает сложную анимацию пламени:
     /// Несинхронные пульсации высоты и ширины + независимые повороты.
     /// </summary>
     private void HandleFlameAnimation()
@@ -81,7 +81,7 @@ public class BonfireController : MonoBehaviour
             // Уникальный ритм для каждого слоя пламени
             float time = Time.time * _swaySpeed + _phaseOffsets[i];
 
-            // 2. Пульсация огня:
+            // Пульсация огня:
             // Высота (Y) и ширина (X) пульсируют с разной частотой,
             // чтобы огонь "схлопывался" и "выдыхал", создавая эффект нестабильности.
             float stretchYTime = Mathf.Sin(time * 1.5f);
@@ -94,7 +94,7 @@ public class BonfireController : MonoBehaviour
             // Применяем деформацию независимо к масштабу каждого спрайта
             rend.transform.localScale = new Vector3(_initialScales[i].x * scaleX, _initialScales[i].y * scaleY, _initialScales[i].z);
 
-            // 3. Наклон в стороны (Sway) для каждого спрайта:
+            // Наклон в стороны (Sway) для каждого спрайта:
             // Создает разболтанность, когда два огонька наклоняются в разные стороны
             float angle = Mathf.Sin(time) * _swayAmount;
             rend.transform.localRotation = Quaternion.Euler(0, 0, angle);
@@ -130,13 +130,13 @@ public class BonfireController : MonoBehaviour
             _smokeParticles.Stop();
         }
 
-        // Сразу включаем коллайдер у моху, чтобы остальные беглецы запрыгнули на него
+        // Сразу включаем коллайдер у костра, чтобы остальные беглецы запрыгнули на него
         if (_solidCollider != null)
         {
             _solidCollider.enabled = true;
         }
 
-        // Перемещаемся на слой мусора так, чтобы Garbage полностью игнорировал мох
+        // Перемещаемся на слой мусора так, чтобы Garbage полностью игнорировал костёр
         int garbageLayerId = LayerMask.NameToLayer(_garbageLayerName);
         if (garbageLayerId != -1)
         {
@@ -147,9 +147,8 @@ public class BonfireController : MonoBehaviour
             }
         }
 
-        // 🔥 ТРАНСФОРМАЦИЯ ЗАВЕРШЕНА:
         // Теперь мы отключаем свой собственный скрипт, чтобы оптимизировать процессор WebGL.
-        // Сам GameObject (ключ в виде спрайта мха + коллайдер) при этом остается активным в иерархии!
+        // Сам GameObject (спрайт костра + коллайдер) при этом остается активным в иерархии!
         this.enabled = false;
     }
 
@@ -196,7 +195,6 @@ public class BonfireController : MonoBehaviour
             }
         }
 
-        // 📌 ПЕРЕВОДИМ В ДИНАМИКУ: 
         // Потухший костёр теперь подчиняется физике.
         _rb.bodyType = RigidbodyType2D.Dynamic;
         

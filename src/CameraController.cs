@@ -52,7 +52,6 @@ public class CameraController : MonoBehaviour
     /// </summary>
     private void ExecuteCinematicStart()
     {
-        // 📌 ТЕПЕРЬ БЕЗ ЗАДЕРЖКИ: 
         // Как только HasActiveCheliks становится true, значит первый челик наконец ожил и появился в PlayArea.
         // Камера сразу же переключается в состояние слежения, а игра немедленно запускает всех остальных!
         if (CheliksSpawner.HasActiveCheliks)
@@ -67,7 +66,6 @@ public class CameraController : MonoBehaviour
 
     private void ExecuteFollowLeader()
     {
-        // 🔥 ГЛОБАЛЬНАЯ ПРОВЕРКА: Больше не ждем лидера!
         if (!CheliksSpawner.HasActiveCheliks)
         {
             // Если активных челов вообще нет, переходим на монотонный автоскролл
