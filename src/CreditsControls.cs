@@ -59,9 +59,9 @@ public class CreditsControls : MonoBehaviour
         float canvasHeightHalf = canvasRect != null ? canvasRect.rect.height * 0.5f : (Screen.height * 0.5f);
         
         float textHeight = _creditsTextRect.rect.height;
-        float topSpacing = _creditsTextRect.pivot.y * textHeight; // От опорной точки до нижнего края текста
+        float bottomSpacing = _creditsTextRect.pivot.y * textHeight; // От опорной точки до нижнего края текста
 
-        float finalEndY = canvasHeightHalf + topSpacing;
+        float finalEndY = canvasHeightHalf + bottomSpacing;
 
         if (_creditsTextRect.anchoredPosition.y >= finalEndY)
         {

@@ -40,9 +40,9 @@ public class LevelProgressBar : MonoBehaviour
         // Ждем конца кадра, чтобы уровень успел сгенерироваться
         yield return new WaitForEndOfFrame();
         
-        LevelGenerator setup = Links.LevelMap.gameObject.GetComponent<LevelGenerator>();
+        LevelGenerator levelGenerator = Links.LevelMap.gameObject.GetComponent<LevelGenerator>();
         
-        if (setup == null)
+        if (levelGenerator == null)
         {
             Debug.LogError("[Прогресс-бар] На сцене не найден LevelGenerator!");
             yield break;
@@ -60,7 +60,7 @@ public class LevelProgressBar : MonoBehaviour
         
         _startWorldX = Mathf.FloorToInt(Camera.main.transform.position.x);
         
-        float levelLength = setup.LevelLength;
+        float levelLength = levelGenerator.LevelLength;
         _endWorldX = _startWorldX + levelLength;
         _totalDistance = levelLength;
 

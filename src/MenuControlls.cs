@@ -41,16 +41,14 @@ public class MenuControlls : MonoBehaviour
     {
         PlayerData.UpdateBestScore(PlayerPrefs.GetInt("BestScore", 0));
 
-        if (_globalVolume != null && _globalVolume.profile.TryGet(out Vignette _vignette))
+        if (_globalVolume != null && _globalVolume.profile.TryGet(out _vignette))
         {
-            this._vignette = _vignette;
+            _vignette.center.overrideState = true;
+            _vignette.intensity.overrideState = true;
+            _vignette.color.overrideState = true;
 
-            this._vignette.center.overrideState = true;
-            this._vignette.intensity.overrideState = true;
-            this._vignette.color.overrideState = true;
-
-            _baseIntensity = this._vignette.intensity.value;
-            _baseVignetteColor = this._vignette.color.value;
+            _baseIntensity = _vignette.intensity.value;
+            _baseVignetteColor = _vignette.color.value;
         }
         else
         {

@@ -15,14 +15,14 @@ public class ScoreText : MonoBehaviour
     [SerializeField] private float _endScaleMultiplier = 1.8f;   // Плавно расширяется пока живет
     [SerializeField] private float _fadeDuration = 0.3f;
 
-    private float _currentDamage;
+    private float _currentScore;
     private float _timer;
-    private Transform _targetDamageable;
+    private Transform _target;
     private Vector3 _offset;
     private Vector3 _baseScale;
     private float _scaleTimer;
 
-    public Transform Target => _targetDamageable;
+    public Transform Target => _target;
 
     private void Awake()
     {
@@ -34,10 +34,10 @@ public class ScoreText : MonoBehaviour
         _timer -= Time.deltaTime;
 
         // 1. Движение вверх / следование за целью
-        if (_targetDamageable != null)
+        if (_target != null)
         {
             _offset += Vector3.up * _moveSpeed * Time.deltaTime;
-            transform.position = _targetDamageable.position + _offset;
+            transform.position = _target.position + _offset;
         }
         else
         {
@@ -79,8 +79,8 @@ public class ScoreText : MonoBehaviour
     {
         if (isNew)
         {
-            _currentDamage = scoreAmount;
-            _targetDamageable = target;
+            _currentScore = scoreAmount;
+            _target = target;
             _timer = _lifeTime;
 
             // Задаем случайный небольшой разброс по X, чтобы текст вылетал уютно, но не по одной линии
@@ -92,14 +92,14 @@ public class ScoreText : MonoBehaviour
         }
         else
         {
-            _currentDamage += scoreAmount;
+            _currentScore += scoreAmount;
             _timer = _lifeTime; // Перезапускаем таймер
 
             // Сразу выставляем максимальный размер для быстрого "всплеска" цифр при новом ударе
             transform.localScale = _baseScale * _popScaleMultiplier;
         }
 
-        _text.text = Mathf.RoundToInt(_currentDamage).ToString();
+        _text.text = Mathf.RoundToInt(_currentScore).ToString();
 
         // Сбрасываем альфа-канал в 1 (сделать непрозрачным)
         Color color = _text.color;
