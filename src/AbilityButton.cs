@@ -31,7 +31,7 @@ public class AbilityButton : MonoBehaviour
     {
         AbilitiesManager.Instance.OnAbilityTypeChanged += CheckSelectedMarkActiveness;
 
-        _costText.text = (AbilitiesManager.Instance.GetAbilityCost(_associatedAbility)).ToString();
+        _costText.text = AbilitiesManager.Instance.GetAbilityCost(_associatedAbility).ToString();
 
         CheckSelectedMarkActiveness();
     }

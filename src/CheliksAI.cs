@@ -230,7 +230,7 @@ public class CheliksAI : MonoBehaviour
         {
             float legSpeedMultiplier = Mathf.Max(0.05f, 1f - (_injuredLegSegments * _speedPenaltyPerLegSegment));
             // Подбрасываем вверх силой прыжка и с двойной скоростью вперед
-            _rb.AddForce(new Vector2(_moveSpeed * legSpeedMultiplier * 2f, _jumpPowerUp * 1f), ForceMode2D.Impulse);
+            _rb.AddForce(new Vector2(_moveSpeed * legSpeedMultiplier * 2f, _jumpPowerUp), ForceMode2D.Impulse);
         }
     }
 

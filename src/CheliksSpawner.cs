@@ -145,7 +145,7 @@ public class CheliksSpawner : MonoBehaviour
 
                     if (rocket != null)
                     {
-                        if ((offscreenX) >= rocket.transform.position.x - 5)
+                        if (offscreenX >= rocket.transform.position.x - 5)
                         {
                             continue;
                         }

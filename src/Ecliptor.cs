@@ -15,7 +15,6 @@ public class Ecliptor : MonoBehaviour
     
     [Header("Sun Settings")]
     [SerializeField] private float _minBrightness = 500f;
-    [Header("Sun Settings")]
     [SerializeField] private float _maxBrightness = 800f;
     [SerializeField] private Light _sun;
 
@@ -50,7 +49,7 @@ public class Ecliptor : MonoBehaviour
             z: _marksRotationSpeed * Time.deltaTime
         );
 
-        _sun.intensity = _minBrightness + (_abilitiesManager.abilityPoints / (float)(_abilitiesManager.abilityMaxPoints)) * (_maxBrightness - _minBrightness);
+        _sun.intensity = _minBrightness + (_abilitiesManager.abilityPoints / (float)_abilitiesManager.abilityMaxPoints) * (_maxBrightness - _minBrightness);
         
         HandleCastAnimation();
     }
@@ -88,7 +87,7 @@ public class Ecliptor : MonoBehaviour
         else if (_isExpanding)
         {
             float t = _castAnimTimer / (_shrinkDuration * 2f);
-            transform.localScale = Vector3.Lerp(_animStartScale, _baseScale * 1f, t);
+            transform.localScale = Vector3.Lerp(_animStartScale, _baseScale, t);
 
             if (t >= 1f)
             {

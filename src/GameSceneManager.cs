@@ -151,7 +151,7 @@ public class GameSceneManager : MonoBehaviour
         Debug.Log("[Менеджер Игры] Фаза: Инициализация уровня.");
     }
 
-    private System.Collections.IEnumerator StartFadeoutAnimation()
+    private IEnumerator StartFadeoutAnimation()
     {
         while (_fadeFilter.color.a >= .05f)
         {
