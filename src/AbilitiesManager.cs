@@ -183,8 +183,7 @@ public class AbilitiesManager : MonoBehaviour
 
         if (!_aimMarkerObject.activeSelf) _aimMarkerObject.SetActive(true);
 
-        Vector3 mousePos = mousePosition;
-        Vector3Int mouseCell = Links.LevelMap.WorldToCell(mousePos);
+        Vector3Int mouseCell = Links.LevelMap.WorldToCell(mousePosition);
         int targetX = mouseCell.x;
 
         bool tileFound = false;
